@@ -1,0 +1,9 @@
+namespace NurApiDotNet
+{
+    public enum RfProfile
+    {
+        Robust = 0,
+        Nominal = 1,
+        HighSpeed = 2,
+    }
+}

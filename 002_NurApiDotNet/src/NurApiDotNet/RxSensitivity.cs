@@ -1,0 +1,9 @@
+namespace NurApiDotNet
+{
+    public enum RxSensitivity
+    {
+        Low = 0,
+        Nominal = 1,
+        High = 2,
+    }
+}
