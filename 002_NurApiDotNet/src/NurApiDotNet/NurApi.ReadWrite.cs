@@ -1138,9 +1138,8 @@ namespace NurApiDotNet
         /// <param name="sMask">Select mask used for addressing</param>
         public void Monza4QTWrite(uint passwd, bool reduce, bool pubmem, byte sBank, uint sAddress, Int32 sMaskBitLength, byte[] sMask)
         {
-            // Only the password and select values are passed to the command. The reduce and pubmem
-            // arguments are not used in this method.
-            var cmd = new NurCmdMz4Qt(passwd, sBank, sAddress, sMaskBitLength, sMask);
+            // The write form of the command carries the reduce and pubmem flags.
+            var cmd = new NurCmdMz4Qt(passwd, reduce, pubmem, sBank, sAddress, sMaskBitLength, sMask);
             cmd.Execute(this);
         }
 

@@ -3,8 +3,6 @@ using System.Net.Sockets;
 using System.Text;
 using NurApiDotNet.Commands;
 using NurApiDotNet.Exceptions;
-using NurApiDotNet.Stream;
-using Type = NurApiDotNet.Commands.Type;
 
 namespace NurApiDotNet
 {
@@ -72,7 +70,7 @@ namespace NurApiDotNet
                 // block carries the confirmation code, the tag random and the echoed challenge
                 // bytes. A reply shorter than 128 bits was already rejected above, so 16 bytes are
                 // available.
-                tamResp.firstBlock = AES128_ECBDecrypt(authResp.reply, key);
+                tamResp.firstBlock = AES_ECB(authResp.reply, key, false);
                 // The confirmation code is the first two decrypted bytes read big-endian, so bytes
                 // 0x96 then 0xC5 give 0x96C5.
                 tamResp.C_TAM = tamResp.firstBlock[i++];
@@ -223,7 +221,7 @@ namespace NurApiDotNet
                 // to 15.
                 if (tam2_Param.decrypt)
                 {
-                    tamResp.firstBlock = AES128_ECBDecrypt(authResp.reply, tam2_Param.key);
+                    tamResp.firstBlock = AES_ECB(authResp.reply, tam2_Param.key, false);
                     int i = 0;
                     tamResp.C_TAM = tamResp.firstBlock[i++];
                     tamResp.C_TAM <<= 8;
@@ -258,7 +256,7 @@ namespace NurApiDotNet
                 }
                 else
                 {
-                    Array.Copy(tamResp.firstBlock, authResp.reply, tamResp.firstBlock.Length);
+                    Array.Copy(authResp.reply, tamResp.firstBlock, tamResp.firstBlock.Length);
                     tamResp.response = true;
                     tamResp.ok = true;
                 }
@@ -281,7 +279,7 @@ namespace NurApiDotNet
                     uint j;
                     for (j = 0; j < authResp.reply.Length - 16; j++)
                         respBlock[j] = authResp.reply[16 + j];
-                    tamResp.blockData = AES128_CBCDecrypt(respBlock, tam2_Param.key, prevBlockTwo);
+                    tamResp.blockData = AES_CBC(respBlock, tam2_Param.key, prevBlockTwo, false);
                     // j ends at the tail length in bytes, so a 32-byte tail gives szBlocks 4; the
                     // count is in 8-byte units, not in 16-byte AES blocks.
                     tamResp.szBlocks = j / 8;
@@ -1348,7 +1346,7 @@ namespace NurApiDotNet
         {
             // byteCount is also narrowed to a byte here, so only 0 to 255 reach the reader
             // unchanged, and no mask is passed, so no singulation takes place.
-            return CustomReadSingulatedTag(rdCmd, cmdBits, rdBank, bankBits, passwd, secured, 0, 0, null, address, (byte)byteCount);
+            return CustomReadSingulatedTag(rdCmd, cmdBits, rdBank, bankBits, passwd, secured, 0, 0, 0, null, address, (int)(byte)byteCount);
         }
     }
 }

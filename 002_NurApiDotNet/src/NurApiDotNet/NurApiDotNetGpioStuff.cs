@@ -1,5 +1,7 @@
 namespace NurApiDotNet
 {
+    public partial class NurApi
+    {
     #region GPIO data structures
 
     /// <summary>
@@ -29,4 +31,5 @@ namespace NurApiDotNet
     }
 
     #endregion
+    }
 }

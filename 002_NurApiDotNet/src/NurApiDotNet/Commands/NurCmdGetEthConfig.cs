@@ -86,8 +86,8 @@ namespace NurApiDotNet.Commands
 			this.mEthConfig.hostPort = NurPacket.BytesToInt32(data, offset);
             offset += 4;
 
-            // The 8 reserved bytes are copied into the reserved array held by EthConfig, so that
-            // array must already exist with room for 8 bytes.
+            // The 8 reserved bytes are copied into a new reserved array.
+            this.mEthConfig.reserved = new byte[8];
             Array.Copy(data, offset, this.mEthConfig.reserved, 0, 8);
         }
 	}

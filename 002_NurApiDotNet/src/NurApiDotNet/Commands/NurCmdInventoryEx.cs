@@ -49,12 +49,13 @@ namespace NurApiDotNet.Commands
                         action = filter.action,
                         bank = filter.bank,
                         address = filter.address,
-                        maskBitLength = filter.maskBitLength
+                        maskBitLength = filter.maskBitLength,
+                        maskData = new byte[filter.maskData.Length]
                     }
                 };
 
-                // The mask is copied into the array already held by the new filter, so a later
-                // change to the caller's mask does not affect what is sent.
+                // The mask is copied into the new filter's own array, so a later change to the
+                // caller's mask does not affect what is sent.
                 filter.maskData.CopyTo(flt[0].maskData, 0);
                 mFilters = flt;
                 mStream = stream;

@@ -12,6 +12,12 @@ namespace NurApiDotNet.Commands
         /* InventorySelectStreamInReqCmd */
         public const int CMD = 0x32;
 
+        /// <summary>
+        /// Select flag bit that asks for a stream: NurCmdInventorySelect shares code 0x32 and this
+        /// layout and runs a single inventory.
+        /// </summary>
+        public const int STREAM_FLAG = 0x04;
+
         private readonly int Q; 
         private readonly int session;
         private readonly int rounds;
@@ -118,7 +124,7 @@ namespace NurApiDotNet.Commands
 
             /* Add select command parameters */
             pos += NurPacket.PacketByte(data, pos, bank);
-            pos += NurPacket.PacketByte(data, pos, selectFlags);
+            pos += NurPacket.PacketByte(data, pos, selectFlags | STREAM_FLAG);
             // The address is always written as 4 bytes, even when the extended flag is set.
             pos += NurPacket.PacketDword(data, pos, address);
             pos += NurPacket.PacketByte(data, pos, maskBitLength);
