@@ -99,7 +99,7 @@ namespace NurApiDotNet
         internal void ThrowIfNotConnected()
         {
             if (!IsConnected())
-                throw new NurApiException("Not connected", "ThrowIfNotConnected", "NurApi.Transport.cs", 104);
+                throw new NurApiException("Not connected", "ThrowIfNotConnected", "NurApi.Transport.cs", 102);
         }
 
         internal void ELog(string msg)
@@ -173,7 +173,7 @@ namespace NurApiDotNet
                 if (!replied)
                 {
                     throw new NurApiException(String.Format("No reply to command 0x{0:X2} in {1} ms", cmd, timeoutMs),
-                        "Transceive", "NurApi.Transport.cs", 184);
+                        "Transceive", "NurApi.Transport.cs", 175);
                 }
                 return mPendingReply;
             }

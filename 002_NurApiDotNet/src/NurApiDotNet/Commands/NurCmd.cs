@@ -112,7 +112,7 @@ namespace NurApiDotNet.Commands
             if (status != NurApi.SUCCESS)
             {
                 throw new NurApiException(String.Format("Command 0x{0:X2} failed with status {1}", mCmd, status),
-                    GetType().Name + ".Execute", "NurCmd.cs", 118);
+                    GetType().Name + ".Execute", "NurCmd.cs", 114);
             }
             return this;
         }
