@@ -63,12 +63,7 @@ namespace NurApiDotNet.Commands
         {
             int startPos = offset;
 
-            int flags = mSb.Flags;
-            if (mSecured)
-                flags |= 0x01;
-            offset += PacketByte(data, offset, flags);
-            offset += PacketDword(data, offset, mPasswd);
-            offset = mSb.Serialize(data, offset);
+            offset = mSb.SerializeWithPassword(data, offset, mSecured, mPasswd);
 
             offset += PacketByte(data, offset, mErBank);
             offset += PacketDword(data, offset, mErAddress);

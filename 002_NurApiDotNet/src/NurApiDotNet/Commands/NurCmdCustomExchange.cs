@@ -125,10 +125,7 @@ namespace NurApiDotNet.Commands
         {
             int pos = offset;
 
-            // 0x01: secured access with the password that follows.
-            pos += PacketByte(data, pos, mSb.Flags | (mSecured ? 0x01 : 0));
-            pos += PacketDword(data, pos, mPasswd);
-            pos = mSb.Serialize(data, pos);
+            pos = mSb.SerializeWithPassword(data, pos, mSecured, mPasswd);
             pos += PacketWord(data, pos, mParams.txLen);
             pos += PacketWord(data, pos, mParams.rxLen);
             pos += PacketDword(data, pos, mParams.rxTimeout);

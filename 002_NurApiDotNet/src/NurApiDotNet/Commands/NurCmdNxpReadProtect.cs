@@ -1,7 +1,8 @@
 namespace NurApiDotNet.Commands
 {
     /// <summary>
-    /// NXP Read Protect set / reset on a singulated tag.
+    /// NXP Read Protect set / reset on a singulated tag. NurCmdNxpEas sends the same payload under
+    /// its own code.
     /// </summary>
     public class NurCmdNxpReadProtect : NurCmd
     {
@@ -26,7 +27,15 @@ namespace NurApiDotNet.Commands
         /// <param name="sMaskBitLength">Select mask length in bits.</param>
         /// <param name="sMask">Select mask.</param>
         public NurCmdNxpReadProtect(uint passwd, bool set, byte sBank, uint sAddress, int sMaskBitLength, byte[] sMask) :
-            base(CMD, 0, 13 + NurApi.BitLenToByteLen(sMaskBitLength))
+            this(CMD, passwd, set, sBank, sAddress, sMaskBitLength, sMask)
+        {
+        }
+
+        /// <summary>
+        /// Set / reset command with this payload under the given command code.
+        /// </summary>
+        protected NurCmdNxpReadProtect(int cmd, uint passwd, bool set, byte sBank, uint sAddress, int sMaskBitLength, byte[] sMask) :
+            base(cmd, 0, 13 + NurApi.BitLenToByteLen(sMaskBitLength))
         {
             mPasswd = passwd;
             mSet = set;
@@ -43,10 +52,7 @@ namespace NurApiDotNet.Commands
         {
             int pos = offset;
 
-            // 0x01: the access password follows.
-            pos += PacketByte(data, pos, mSb.Flags | 0x01);
-            pos += PacketDword(data, pos, mPasswd);
-            pos = mSb.Serialize(data, pos);
+            pos = mSb.SerializeWithPassword(data, pos, true, mPasswd);
             pos += PacketByte(data, pos, mSet ? 1 : 0);
 
             return pos - offset;

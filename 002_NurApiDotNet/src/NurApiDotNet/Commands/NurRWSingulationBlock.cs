@@ -45,6 +45,18 @@ namespace NurApiDotNet.Commands
         }
 
         /// <summary>
+        /// Writes the header that tag access commands start with: the flag byte (0x01 when
+        /// secured, with this block's flags), the password, then this block.
+        /// </summary>
+        /// <returns>The new absolute offset.</returns>
+        public int SerializeWithPassword(byte[] data, int offset, bool secured, uint passwd)
+        {
+            offset += NurPacket.PacketByte(data, offset, Flags | (secured ? 0x01 : 0));
+            offset += NurPacket.PacketDword(data, offset, passwd);
+            return Serialize(data, offset);
+        }
+
+        /// <summary>
         /// Writes bank, address, mask bit length (word) and mask bytes when a mask is set.
         /// </summary>
         /// <returns>The new absolute offset.</returns>
