@@ -1152,8 +1152,8 @@ namespace NurApiDotNet
         /// <param name="sMask">Select mask used for addressing</param>
         public void Monza4QTRead(uint passwd, ref bool reduce, ref bool pubmem, byte sBank, uint sAddress, Int32 sMaskBitLength, byte[] sMask)
         {
-            // The same NurCmdMz4Qt constructor as the write is used. The flags are taken from its
-            // response after Execute.
+            // The read form of the command takes no flags. They are taken from its response after
+            // Execute.
             var cmd = new NurCmdMz4Qt(passwd, sBank, sAddress, sMaskBitLength, sMask);
             cmd.Execute(this);
             // Each flag is read from a separate GetResponse call on the same executed command.

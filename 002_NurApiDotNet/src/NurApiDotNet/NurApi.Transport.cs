@@ -52,6 +52,8 @@ namespace NurApiDotNet
         public void Connect(INurTransport transport, Uri uri)
         {
             Disconnect();
+            lock (mRxLock)
+                mRxBuffer.Clear();
             mTransport = transport;
             transport.TransportStatusChanged += OnTransportStatusChanged;
             transport.TransportDataReceived += OnTransportDataReceived;
@@ -99,7 +101,7 @@ namespace NurApiDotNet
         internal void ThrowIfNotConnected()
         {
             if (!IsConnected())
-                throw new NurApiException("Not connected", "ThrowIfNotConnected", "NurApi.Transport.cs", 102);
+                throw new NurApiException("Not connected", "ThrowIfNotConnected", "NurApi.Transport.cs", 104);
         }
 
         internal void ELog(string msg)
@@ -172,8 +174,11 @@ namespace NurApiDotNet
                 }
                 if (!replied)
                 {
+                    // What is left of a lost or broken reply would hold up the frames after it.
+                    lock (mRxLock)
+                        mRxBuffer.Clear();
                     throw new NurApiException(String.Format("No reply to command 0x{0:X2} in {1} ms", cmd, timeoutMs),
-                        "Transceive", "NurApi.Transport.cs", 175);
+                        "Transceive", "NurApi.Transport.cs", 180);
                 }
                 return mPendingReply;
             }
@@ -222,8 +227,9 @@ namespace NurApiDotNet
         }
 
         /// <summary>
-        /// Removes the first whole frame from the receive buffer; bytes before a start byte and
-        /// frames whose CRC does not match are dropped.
+        /// Removes the first whole frame from the receive buffer; bytes before a start byte and the
+        /// start byte of a frame whose CRC does not match are dropped. Transceive empties the buffer
+        /// when a reply does not come in time.
         /// </summary>
         private byte[] TakeFrame()
         {

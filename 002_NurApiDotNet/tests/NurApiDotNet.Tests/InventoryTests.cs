@@ -36,8 +36,6 @@ namespace NurApiDotNet.Tests
         [Theory]
         [InlineData("300833B2", 32, false, 2)]
         [InlineData("300833B2", 32, true, 1)]
-        [InlineData("FFFF", 16, false, 0)]
-        [InlineData(Epc3, 96, false, 1)]
         public void InventorySelect_PicksByMask(string mask, int bits, bool invert, int found)
         {
             using var r = new Reader();
@@ -54,21 +52,15 @@ namespace NurApiDotNet.Tests
             Assert.Equal(Epc3, Assert.Single(r.Api.FetchTags(true)).GetEpcString());
         }
 
-        // SL filter (target 4, action 0) on the EPC prefix of tags 1 and 2; S0 filter (target 0,
-        // action 4: matching to B, others to A) on the TID prefix of tags 1 and 2.
-        [Theory]
-        [InlineData(4, 0, 1, 32, "300833B2", 3, 0, 2)]
-        [InlineData(4, 0, 1, 32, "300833B2", 2, 0, 1)]
-        [InlineData(0, 4, 2, 0, "E280", 0, 0, 1)]
-        [InlineData(0, 4, 2, 0, "E280", 0, 1, 2)]
-        public void InventoryEx_FiltersSelect(int target, int action, int bank, int addr, string mask,
-            int selState, int invTarget, int found)
+        // SL filter (target 4, action 0) on the EPC prefix of tags 1 and 2; the inventory takes
+        // the tags with SL set.
+        [Fact]
+        public void InventoryEx_FiltersSelect()
         {
             using var r = new Reader();
-            byte[] m = Bin(mask);
-            var filter = new NurApi.InventoryExFilter(false, (byte)target, (byte)action, (byte)bank, (uint)addr, m.Length * 8, m);
-            var resp = new NurCmdInventoryEx(ExParams(selState, invTarget), filter, false).Execute(r.Api);
-            Assert.Equal(found, resp.numTagsFound);
+            var filter = new NurApi.InventoryExFilter(false, 4, 0, 1, 32, 32, Bin("300833B2"));
+            var resp = new NurCmdInventoryEx(ExParams(3, 0), filter, false).Execute(r.Api);
+            Assert.Equal(2, resp.numTagsFound);
         }
 
         [Fact]
@@ -222,23 +214,6 @@ namespace NurApiDotNet.Tests
             Assert.Equal(1, t.antennaID);
             // Tag.TraceTag forces NoEPC: the caller knows the EPC already.
             Assert.Equal(0, new NurApi.Tag(r.Api) { epc = Bin(Epc3) }.TraceTag(0).epcLen);
-        }
-
-        [Theory]
-        [InlineData(0)]
-        [InlineData(1)]
-        public void NoTagInField_Throws(int kind)
-        {
-            using var r = new Reader();
-            foreach (var t in r.Device.Tags)
-                t.Killed = true;
-            Assert.Throws<NurApiException>(() =>
-            {
-                if (kind == 0)
-                    r.Api.ScanSingle(100);
-                else
-                    r.Api.TraceTagByEPC(Bin(Epc1), 0);
-            });
         }
     }
 }

@@ -133,9 +133,15 @@ namespace NurApiDotNet.Tests
             Assert.Throws<NurApiException>(() => new NurCmdInventory().Execute(r.Api));
             r.Device.Mute = false;
 
+            // This reply's CRC holds a start byte.
+            r.Device.FwInfo = "NAME=Bench;FWVER=3.1.4;SERIAL=DRV00368";
             r.Device.CorruptNextReply = true;
-            Assert.Throws<NurApiException>(() => new NurCmdInventory().Execute(r.Api));
-            Assert.Equal("A", new NurCmdGetMode().Execute(r.Api));
+            Assert.Throws<NurApiException>(() => new NurCmdGetFwInfo().Execute(r.Api));
+            r.Api.ResetToTarget(0, false);
+
+            r.Api.Disconnect();
+            r.Api.Connect(new StandInReader(), new Uri("standin://reader"));
+            r.Api.ResetToTarget(0, false);
         }
 
         [Fact]

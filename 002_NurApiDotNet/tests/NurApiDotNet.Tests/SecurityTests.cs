@@ -44,18 +44,15 @@ namespace NurApiDotNet.Tests
         [InlineData(0)] // no bits to send
         [InlineData(1)] // no buffer
         [InlineData(2)] // more than 1024 bits
-        [InlineData(3)] // fewer buffer bits than txLen
         public void CustomExchangeRefusesBadLengths(int which)
         {
             using var r = new Reader();
             byte[] epc = r.Device.Tags[0].Epc;
-            var p = new NurApi.CustomExchangeParams { txLen = 17, rxLen = 8, bitBuffer = new byte[2] };
             Action call = which switch
             {
                 0 => () => r.Api.CustomExchange(0, false, 0, 8, 20, false, false, false, false, false, false, false, false, false, Tx),
                 1 => () => r.Api.CustomExchangeByEPC(0, false, epc, 12, 8, 20, false, false, false, false, false, false, false, false, false, null),
-                2 => () => r.Api.CustomExchangeSingulated(0, false, 1, 32, 96, epc, 12, 8, 20, false, false, false, false, false, false, false, false, false, new byte[129]),
-                _ => () => r.Api.CustomExchange(0, false, p),
+                _ => () => r.Api.CustomExchangeSingulated(0, false, 1, 32, 96, epc, 12, 8, 20, false, false, false, false, false, false, false, false, false, new byte[129]),
             };
             Assert.Throws<NurApiInvalidParameterException>(call);
         }

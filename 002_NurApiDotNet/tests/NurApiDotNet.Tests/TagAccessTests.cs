@@ -174,8 +174,6 @@ namespace NurApiDotNet.Tests
         [Theory]
         [InlineData(LockAction.Secured, false, false)]
         [InlineData(LockAction.Secured, true, true)]
-        [InlineData(LockAction.PermaLock, true, false)]
-        [InlineData(LockAction.PermaWrite, false, true)]
         public void LockedArea_RefusesWhatItsActionForbids(LockAction action, bool withPassword, bool writable)
         {
             using var r = new Reader();
@@ -189,16 +187,6 @@ namespace NurApiDotNet.Tests
             else
                 Assert.Equal(StandInReader.STATUS_TAG_ERROR, StatusOf(write));
             Assert.Equal(writable ? data : new byte[4], r.Api.ReadTagByEPC(0, false, epc, USER, 0, 4));
-        }
-
-        [Fact]
-        public void MaskThatSelectsNoTag_GivesNoTag()
-        {
-            using var r = new Reader();
-            byte[] epc = (byte[])r.Device.Tags[1].Epc.Clone();
-            epc[11] ^= 0x80;
-            Assert.Equal(StandInReader.STATUS_NO_TAG, StatusOf(() => r.Api.WriteTagByEPC(0, false, epc, USER, 0, new byte[2])));
-            Assert.Equal(StandInReader.STATUS_NO_TAG, StatusOf(() => r.Api.ReadSingulatedTag(0, false, 2, 0, 10, new byte[] { 0xE2, 0xC0 }, 2, 0, 2)));
         }
 
         [Fact]

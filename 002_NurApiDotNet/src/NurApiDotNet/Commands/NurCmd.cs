@@ -23,7 +23,6 @@ namespace NurApiDotNet.Commands
         private readonly int mCmd;
         private readonly int mFlags;
         private readonly int mPayloadSize;
-        private int mRespFlags;
 
         /// <summary>
         /// Command without payload.
@@ -41,11 +40,6 @@ namespace NurApiDotNet.Commands
             mFlags = flags;
             mPayloadSize = payloadSize;
         }
-
-        /// <summary>
-        /// Command code sent in the frame.
-        /// </summary>
-        internal int Command => mCmd;
 
         /// <summary>
         /// Milliseconds to wait for the reply.
@@ -75,7 +69,6 @@ namespace NurApiDotNet.Commands
         /// </summary>
         public virtual void SetStatus(int flags, int status)
         {
-            mRespFlags = flags;
             this.status = status;
         }
 
@@ -112,7 +105,7 @@ namespace NurApiDotNet.Commands
             if (status != NurApi.SUCCESS)
             {
                 throw new NurApiException(String.Format("Command 0x{0:X2} failed with status {1}", mCmd, status),
-                    GetType().Name + ".Execute", "NurCmd.cs", 114);
+                    GetType().Name + ".Execute", "NurCmd.cs", 107);
             }
             return this;
         }

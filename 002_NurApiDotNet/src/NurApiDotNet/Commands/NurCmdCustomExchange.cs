@@ -1,5 +1,4 @@
 using System;
-using NurApiDotNet.Exceptions;
 
 namespace NurApiDotNet.Commands
 {
@@ -55,8 +54,6 @@ namespace NurApiDotNet.Commands
         /// <param name="sMaskBitLength">Select mask length in bits.</param>
         /// <param name="sMask">Select mask.</param>
         /// <param name="cxcParams">Bits to send and how the reply is taken.</param>
-        /// <exception cref="NurApiInvalidParameterException">txLen is 0 or above MAX_BITS, or the
-        /// bit buffer holds fewer than txLen bits.</exception>
         public NurCmdCustomExchange(uint passwd, bool secured, byte sBank, uint sAddress, int sMaskBitLength, byte[] sMask,
             NurApi.CustomExchangeParams cxcParams) :
             base(CMD, 0, 22 + NurApi.BitLenToByteLen(sMaskBitLength) + TxByteCount(cxcParams))
@@ -73,8 +70,6 @@ namespace NurApiDotNet.Commands
         /// <param name="passwd">Access password.</param>
         /// <param name="secured">Use secured (password) access.</param>
         /// <param name="cxcParams">Bits to send and how the reply is taken.</param>
-        /// <exception cref="NurApiInvalidParameterException">txLen is 0 or above MAX_BITS, or the
-        /// bit buffer holds fewer than txLen bits.</exception>
         public NurCmdCustomExchange(uint passwd, bool secured, NurApi.CustomExchangeParams cxcParams) :
             base(CMD, 0, 15 + TxByteCount(cxcParams))
         {
@@ -85,18 +80,11 @@ namespace NurApiDotNet.Commands
         }
 
         /// <summary>
-        /// Checks the parameters and returns the number of bytes that hold the bits to send.
+        /// Returns the number of bytes that hold the bits to send.
         /// </summary>
         private static int TxByteCount(NurApi.CustomExchangeParams p)
         {
-            if (p == null || p.bitBuffer == null)
-                throw new NurApiInvalidParameterException("Custom exchange parameters missing", "NurCmdCustomExchange");
-            if (p.txLen == 0 || p.txLen > MAX_BITS || p.rxLen > MAX_BITS)
-                throw new NurApiInvalidParameterException("Custom exchange TX / RX length out of range", "NurCmdCustomExchange");
-            int count = NurApi.BitLenToByteLen(p.txLen);
-            if (p.bitBuffer.Length < count)
-                throw new NurApiInvalidParameterException("Custom exchange bit buffer shorter than TX length", "NurCmdCustomExchange");
-            return count;
+            return NurApi.BitLenToByteLen(p.txLen);
         }
 
         private int ExchangeFlags()
