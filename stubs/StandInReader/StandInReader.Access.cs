@@ -63,17 +63,16 @@ namespace StandIn
                 return acc;
             }
             acc.Tag = found[0];
-            if ((flags & ACCESS_SECURED_FLAG) != 0)
-            {
-                if (passwd != acc.Tag.AccessPassword)
-                    acc.Error = Answer.Error(STATUS_WRONG_PASSWORD);
-                acc.Secured = acc.Error == null;
-            }
-            else
-            {
-                acc.Secured = acc.Tag.AccessPassword == 0;
-            }
+            if (!Admits(acc.Tag, flags, passwd))
+                acc.Error = Answer.Error(STATUS_WRONG_PASSWORD);
+            acc.Secured = (flags & ACCESS_SECURED_FLAG) != 0 ? acc.Error == null : acc.Tag.AccessPassword == 0;
             return acc;
+        }
+
+        // A secured access needs the tag's access password.
+        private static bool Admits(SimTag t, int flags, uint passwd)
+        {
+            return (flags & ACCESS_SECURED_FLAG) == 0 || t.AccessPassword == passwd;
         }
 
         private static Answer AccessDone()

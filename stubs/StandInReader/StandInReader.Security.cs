@@ -9,9 +9,6 @@ namespace StandIn
 {
     public partial class StandInReader
     {
-        // Payload flag bit: the access password that follows is to be used (secured access).
-        private const int SECURED_FLAG = 0x01;
-
         // Period of the EAS alarm stream's checks, in milliseconds.
         private const int NXP_ALARM_PERIOD_MS = 50;
 
@@ -43,12 +40,6 @@ namespace StandIn
                 if (!t.Killed && t.Eas)
                     return true;
             return false;
-        }
-
-        // A secured access needs the tag's access password.
-        private static bool Admits(SimTag t, int flags, uint passwd)
-        {
-            return (flags & SECURED_FLAG) == 0 || t.Password(2) == passwd;
         }
 
         /// <summary>
@@ -111,7 +102,7 @@ namespace StandIn
                     int bitAddress = r.Word();
                     int bitCount = r.Word();
                     r.Word(); // reply timeout
-                    if (!t.UserReadable((flags & SECURED_FLAG) != 0))
+                    if (!t.UserReadable((flags & ACCESS_SECURED_FLAG) != 0))
                         return Answer.Error(STATUS_TAG_ERROR);
                     byte[] bits = t.ReadUserBits(bitAddress, bitCount);
                     if (bits == null)

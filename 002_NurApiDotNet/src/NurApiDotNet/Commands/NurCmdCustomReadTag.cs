@@ -99,9 +99,7 @@ namespace NurApiDotNet.Commands
         {
             if (status != NurApi.SUCCESS)
                 return;
-            int count = (mRdByteCount > 0 && mRdByteCount < dataLen) ? mRdByteCount : dataLen;
-            mResp = new byte[count];
-            System.Array.Copy(data, offset, mResp, 0, count);
+            mResp = NurCmdReadTag.ReadBytes(data, offset, dataLen, mRdByteCount);
         }
     }
 }

@@ -51,10 +51,7 @@ namespace NurApiDotNet.Commands
         {
             if (cmdBits < 1 || cmdBits > 32 || bankBits < 0 || bankBits > 8)
                 throw new NurApiInvalidParameterException("Command or bank bit count out of range", "NurCmdCustomWriteTag");
-            if (wrBuffer == null)
-                throw new NurApiInvalidParameterException("Write buffer is NULL", "NurCmdCustomWriteTag");
-            if (wrByteCount < 2 || wrByteCount > NurCmdWriteTag.MAX_BYTE_COUNT || (wrByteCount % 2) != 0 || wrByteCount > wrBuffer.Length)
-                throw new NurApiInvalidParameterException("Write byte count must be whole words within the buffer", "NurCmdCustomWriteTag");
+            NurCmdWriteTag.CheckWriteData(wrBuffer, wrByteCount, "NurCmdCustomWriteTag");
 
             mWrCmd = wrCmd;
             mCmdBits = cmdBits;

@@ -91,9 +91,19 @@ namespace NurApiDotNet.Commands
         {
             if (status != NurApi.SUCCESS)
                 return;
-            int count = (mRdByteCount > 0 && mRdByteCount < dataLen) ? mRdByteCount : dataLen;
-            mResp = new byte[count];
-            System.Array.Copy(data, offset, mResp, 0, count);
+            mResp = ReadBytes(data, offset, dataLen, mRdByteCount);
+        }
+
+        /// <summary>
+        /// The bytes asked for from a read reply of dataLen bytes at offset: all of them when
+        /// byteCount is 0, otherwise at most byteCount.
+        /// </summary>
+        internal static byte[] ReadBytes(byte[] data, int offset, int dataLen, int byteCount)
+        {
+            int count = (byteCount > 0 && byteCount < dataLen) ? byteCount : dataLen;
+            byte[] bytes = new byte[count];
+            System.Array.Copy(data, offset, bytes, 0, count);
+            return bytes;
         }
     }
 }

@@ -57,10 +57,7 @@ namespace NurApiDotNet.Commands
             byte wrBank, uint wrAddress, int wrByteCount, byte[] wrBuffer) :
             base(cmd, 0, 18 + NurApi.BitLenToByteLen(sMaskBitLength) + System.Math.Max(wrByteCount, 0) + extraSize)
         {
-            if (wrBuffer == null)
-                throw new NurApiInvalidParameterException("Write buffer is NULL", GetType().Name);
-            if (wrByteCount < 2 || wrByteCount > MAX_BYTE_COUNT || (wrByteCount % 2) != 0 || wrByteCount > wrBuffer.Length)
-                throw new NurApiInvalidParameterException("Write byte count must be whole words within the buffer", GetType().Name);
+            CheckWriteData(wrBuffer, wrByteCount, GetType().Name);
 
             mPasswd = passwd;
             mSecured = secured;
@@ -69,6 +66,17 @@ namespace NurApiDotNet.Commands
             mWrAddress = wrAddress;
             mWrByteCount = wrByteCount;
             mWrBuffer = wrBuffer;
+        }
+
+        /// <summary>
+        /// Checks that wrBuffer holds wrByteCount bytes of whole words, 2 to MAX_BYTE_COUNT.
+        /// </summary>
+        internal static void CheckWriteData(byte[] wrBuffer, int wrByteCount, string source)
+        {
+            if (wrBuffer == null)
+                throw new NurApiInvalidParameterException("Write buffer is NULL", source);
+            if (wrByteCount < 2 || wrByteCount > MAX_BYTE_COUNT || (wrByteCount % 2) != 0 || wrByteCount > wrBuffer.Length)
+                throw new NurApiInvalidParameterException("Write byte count must be whole words within the buffer", source);
         }
 
         /// <summary>
