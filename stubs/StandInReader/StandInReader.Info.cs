@@ -10,7 +10,7 @@ namespace StandIn
         /// <summary>
         /// MCU architecture this stand-in reports.
         /// </summary>
-        public const uint MCU_ARCH = 0x0003;
+        public const uint MCU_ARCH = 0x00020003;
 
         public string Mode = "A";
         public string FwInfo = "NAME=Stand-in reader;FWVER=1.0.0;SERIAL=SI000001";
@@ -53,7 +53,7 @@ namespace StandIn
                 return new Answer
                 {
                     Status = (required == MCU_ARCH) ? 0 : STATUS_MISMATCH,
-                    Payload = new Packet().Word((int)MCU_ARCH).ToArray()
+                    Payload = new Packet().Dword(MCU_ARCH).ToArray()
                 };
             };
             mHandlers[NurCmdGetEthConfig.CMD] = r =>

@@ -131,15 +131,14 @@ namespace StandIn
 
         /// <summary>
         /// Device event: the accessory's trigger reads a barcode, which the reader notifies
-        /// (NurCmdNotifyAccessory layout: the event source in the byte before the event type,
-        /// which is the notification's status byte, then the type and the barcode text).
+        /// (the event type, the event source, then the barcode text).
         /// </summary>
         public void ScanBarcode(string barcode)
         {
             byte[] payload = new Packet().Byte((int)NurApi.AccessoryEventType.Barcode)
-                .Bytes(Encoding.ASCII.GetBytes(barcode)).ToArray();
+                .Byte((int)NurApi.AccessorySensorSource.Trigger).Bytes(Encoding.ASCII.GetBytes(barcode)).ToArray();
             if (mStatus == NurTransportStatus.Connected)
-                Send(NOTIFY_ACCESSORY, (int)NurApi.AccessorySensorSource.Trigger, payload, false);
+                Send(NOTIFY_ACCESSORY, 0, payload, false);
         }
 
         private void RegisterTags()
@@ -190,8 +189,9 @@ namespace StandIn
 
         /// <summary>
         /// Q, session, rounds, selection block size, bank, select flags (0x01 invert, 0x02
-        /// extended addressing, STREAM_FLAG stream), bit address (dword), mask bit length (byte),
-        /// mask. The single form and the stream share this layout and code.
+        /// extended addressing, STREAM_FLAG stream), bit address (dword, or two dwords low first
+        /// with extended addressing), mask bit length (byte), mask. The single form and the stream
+        /// share this layout and code.
         /// </summary>
         private Answer InventorySelect(Request r)
         {
@@ -200,9 +200,12 @@ namespace StandIn
             int bank = r.Byte();
             int flags = r.Byte();
             uint address = r.Dword();
+            int addressLen = (flags & 0x02) != 0 ? 8 : 4;
+            if (addressLen == 8)
+                r.Dword(); // upper dword: the simulated banks are far smaller
             int bitLen = r.Byte();
             byte[] mask = r.Bytes(NurApi.BitLenToByteLen(bitLen));
-            if (q > 15 || session > 3 || bank > 3 || blockSize < 7 + mask.Length)
+            if (q > 15 || session > 3 || bank > 3 || blockSize < 3 + addressLen + mask.Length)
                 return Answer.Error(STATUS_INVALID_PARAMETER);
             bool invert = (flags & 0x01) != 0;
             Func<SimTag, bool> pick = t => t.Matches(bank, address, bitLen, mask) != invert;

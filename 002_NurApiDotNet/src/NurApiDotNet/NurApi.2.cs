@@ -1673,8 +1673,7 @@ namespace NurApiDotNet
                 if (obj is Tag)
                 {
                     Tag t = (Tag)obj;
-                    // Equality looks only at the EPC bytes. GetHashCode also mixes in the IR data,
-                    // so two equal tags with different IR data can hash differently.
+                    // Equality looks only at the EPC bytes, as GetHashCode does.
                     return Compare(t);
                 }
                 return false;
@@ -1695,18 +1694,13 @@ namespace NurApiDotNet
                 // this.
                 lock (this)
                 {
-                    // The cache is cleared only through the epc setter. IR data set by the
-                    // constructors or CopyTagValues does not clear a cached hash.
+                    // The cache is cleared only through the epc setter.
                     if (mHashCached)
                     {
                         return mHashCode;
                     }
 
                     string str = GetEpcString();
-                    if (mIrData != null)
-                    {
-                        str += BinToHexString(mIrData, "");
-                    }
                     mHashCode = str.GetHashCode();
                     mHashCached = true;
                     return mHashCode;

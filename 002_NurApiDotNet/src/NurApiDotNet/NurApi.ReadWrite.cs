@@ -95,7 +95,7 @@ namespace NurApiDotNet
                 epc.Length*8,
                 epc,
                 rdAddress,
-                (Int32)(byte)rdByteCount);
+                rdByteCount);
         }
 
         //////////////////////////////////////////////////////////////////

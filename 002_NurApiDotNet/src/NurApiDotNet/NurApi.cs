@@ -287,7 +287,8 @@ namespace NurApiDotNet
                 else
                 {
                     // Return the rest of unencrypted response
-                    for (int j = 0; j < tamResp.blockData.Length * (tam2_Param.blockCount + 1); j++)
+                    tamResp.blockData = new byte[authResp.reply.Length - 16];
+                    for (int j = 0; j < tamResp.blockData.Length; j++)
                         tamResp.blockData[j] = authResp.reply[16 + j];
                 }
             }
@@ -557,6 +558,7 @@ namespace NurApiDotNet
             catch (Exception e)
             {
                 ELog(() => "WLanEnable fail: " + e.Message.ToString());
+                throw;
             }
         }
 
@@ -1333,10 +1335,8 @@ namespace NurApiDotNet
         /// <param name="rdByteCount">Amount of bytes to read. Use NUR_READ_ALL to read whole area.</param>
         public byte[] ReadTagByEPC(uint passwd, bool secured, byte[] epc, byte rdBank, uint rdAddress, int rdByteCount)
         {
-            // rdByteCount is narrowed to a byte, so counts above 255, or a read-all value outside
-            // 0 to 255, are cut to their low byte.
-            return ReadSingulatedTag(passwd, secured, 1, NurApi.NUR_DC_RXLF80k, epc, rdBank, rdAddress,
-                (byte)rdByteCount);
+            return ReadSingulatedTag(passwd, secured, 1, NurApi.NUR_DC_RXLF80k, epc.Length * 8, epc, rdBank, rdAddress,
+                rdByteCount);
         }
 
         /// <summary>
@@ -1344,9 +1344,8 @@ namespace NurApiDotNet
         /// </summary>
         public byte[] CustomReadTag(uint rdCmd, byte cmdBits, uint rdBank, byte bankBits, uint passwd, bool secured, uint address, int byteCount)
         {
-            // byteCount is also narrowed to a byte here, so only 0 to 255 reach the reader
-            // unchanged, and no mask is passed, so no singulation takes place.
-            return CustomReadSingulatedTag(rdCmd, cmdBits, rdBank, bankBits, passwd, secured, 0, 0, 0, null, address, (int)(byte)byteCount);
+            // No mask is passed, so no singulation takes place.
+            return CustomReadSingulatedTag(rdCmd, cmdBits, rdBank, bankBits, passwd, secured, 0, 0, 0, null, address, byteCount);
         }
     }
 }

@@ -34,12 +34,13 @@ namespace NurApiDotNet.Tests
         }
 
         [Theory]
-        [InlineData("300833B2", 32, false, 2)]
-        [InlineData("300833B2", 32, true, 1)]
-        public void InventorySelect_PicksByMask(string mask, int bits, bool invert, int found)
+        [InlineData("300833B2", 32, false, false, 2)]
+        [InlineData("300833B2", 32, true, false, 1)]
+        [InlineData("300833B2", 32, false, true, 2)]
+        public void InventorySelect_PicksByMask(string mask, int bits, bool invert, bool extended, int found)
         {
             using var r = new Reader();
-            var resp = new NurCmdInventorySelect(1, 2, 0, invert, 1, 32, bits, Bin(mask)).Execute(r.Api);
+            var resp = new NurCmdInventorySelect(1, 2, 0, invert, extended, 1, 32, bits, Bin(mask)).Execute(r.Api);
             Assert.Equal(found, resp.numTagsFound);
         }
 
@@ -124,6 +125,7 @@ namespace NurApiDotNet.Tests
         {
             0 => new NurCmdInventoryStream(0, 0, 1),
             1 => new NurCmdInventorySelectStream(1, 0, 0, false, 1, 32, 96, Bin(Epc3)),
+            3 => new NurCmdInventorySelectStream(1, 0, 0, false, true, 1, 32, 96, Bin(Epc3)),
             _ => new NurCmdInventoryEx(ExParams(3, 0), new NurApi.InventoryExFilter(false, 4, 0, 1, 32, 32, Bin("300833B2")), true),
         };
 
@@ -131,6 +133,7 @@ namespace NurApiDotNet.Tests
         [InlineData(0, 3)]
         [InlineData(1, 1)]
         [InlineData(2, 2)]
+        [InlineData(3, 1)]
         public void Streams_DeliverTheirTagsUntilStopped(int kind, int tags)
         {
             using var r = new Reader();

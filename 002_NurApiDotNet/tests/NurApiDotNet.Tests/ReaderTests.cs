@@ -67,6 +67,7 @@ namespace NurApiDotNet.Tests
             setup.antPowerEx[31] = -5;
             int flags = (int)(SetupFlags.TxLevel | SetupFlags.Region | SetupFlags.ReadRssiFilter | SetupFlags.PerAntennaPowerEx);
             Assert.Equal(flags, new NurCmdLoadSetup(setup, flags).Execute(r.Api).ReturnedFlags);
+            Assert.Equal(flags, new NurCmdLoadSetup(flags).Execute(r.Api).ReturnedFlags);
 
             NurApi.ModuleSetup read = new NurCmdLoadSetup().Execute(r.Api);
             Assert.Equal(0x7FFFFFFF, read.ReturnedFlags);

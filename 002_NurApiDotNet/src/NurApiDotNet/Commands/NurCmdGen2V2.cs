@@ -312,9 +312,9 @@ namespace NurApiDotNet.Commands
                         mAuthResp.reply = new byte[1];
                     }
 
-                    // Only a reply of more than one byte is copied from the packet, so a
-                    // successful one-byte reply keeps the null reply.
-                    if (replyLen > 1)
+                    // A successful reply is copied from the packet; an error keeps its one-byte
+                    // reply.
+                    if (replyLen > 0)
                     {
                         mAuthResp.reply = new byte[replyLen];
                         Array.Copy(data, offset, mAuthResp.reply, 0, replyLen);

@@ -84,9 +84,10 @@ namespace NurApiDotNet.Commands
 
         public override int SerializePayload(byte[] data, int offset)
         {
-            // The singulation-parameter length counts bank, flags, a 4-byte address, the
-            // bit-length byte and the mask bytes. Example: a 20-bit mask gives 7 + 3 = 10.
-            int sbParamLen = 7 + (mSbMaskBitLength / 8) + (((mSbMaskBitLength % 8) != 0) ? 1 : 0);
+            // The singulation-parameter length counts bank, flags, a 4-byte address (8 bytes with
+            // extended addressing), the bit-length byte and the mask bytes. Example: a 20-bit mask
+            // gives 7 + 3 = 10.
+            int sbParamLen = 7 + ((mFlags & 0x02) != 0 ? 4 : 0) + (mSbMaskBitLength / 8) + (((mSbMaskBitLength % 8) != 0) ? 1 : 0);
             int startOffset = offset;
 
             offset += PacketByte(data, offset, mQ);
@@ -97,6 +98,8 @@ namespace NurApiDotNet.Commands
             offset += PacketByte(data, offset, mSbBank);
             offset += PacketByte(data, offset, mFlags);
             offset += PacketDword(data, offset, mSbAddress);
+            if ((mFlags & 0x02) != 0)
+                offset += PacketDword(data, offset, 0);
             offset += PacketByte(data, offset, mSbMaskBitLength);
             // The whole mask array is written, so its length should equal the rounded-up bit
             // length used in the size.

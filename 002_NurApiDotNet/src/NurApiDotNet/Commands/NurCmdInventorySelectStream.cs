@@ -125,8 +125,10 @@ namespace NurApiDotNet.Commands
             /* Add select command parameters */
             pos += NurPacket.PacketByte(data, pos, bank);
             pos += NurPacket.PacketByte(data, pos, selectFlags | STREAM_FLAG);
-            // The address is always written as 4 bytes, even when the extended flag is set.
+            // Extended addressing sends the address as 8 bytes, low dword first.
             pos += NurPacket.PacketDword(data, pos, address);
+            if ((selectFlags & 0x02) != 0x00)
+                pos += NurPacket.PacketDword(data, pos, 0);
             pos += NurPacket.PacketByte(data, pos, maskBitLength);
 
             pos += NurPacket.PacketBytes(data, pos, mask);

@@ -90,12 +90,13 @@ namespace NurApiDotNet.Commands
         }
 
         /// <summary>
-        /// The read-only form never stores its flags, so mSetupFlags stays 0 and the request always
-        /// asks for every field.
+        /// The read-only form sends only its flags, which select the fields to fetch; 0 asks for
+        /// every field.
         /// </summary>
         public NurCmdLoadSetup(int flags = 0) : base(CMD, 0, CalculatePayloadSize(flags))
         {
             mSetup = new NurApi.ModuleSetup();
+            mSetupFlags = flags;
             mReadOnly = true;
         }
 

@@ -50,10 +50,10 @@ namespace NurApiDotNet.Commands
             // compare.
             if (status == NurApi.SUCCESS || status == 5)
             {
-                mcuArch.actualArch = NurPacket.BytesToWord(data, offset);
+                mcuArch.actualArch = NurPacket.BytesToInt32(data, offset);
                 // When the reported architecture matches the required one, the error status is
                 // cleared to success.
-                if (mcuArch.actualArch == mRequiredArch && status != NurApi.SUCCESS)
+                if ((uint)mcuArch.actualArch == mRequiredArch && status != NurApi.SUCCESS)
                 {
                     mOwner.ELog(String.Format("NurApiConfirmMCUArch() amazing error, the architectures {0:8lX} 0x%d08lX (given) and {1:8X} 0x%d08lX (read) are identical!", mRequiredArch, mcuArch.actualArch));
                     status = NurApi.SUCCESS;

@@ -30,11 +30,10 @@ namespace NurApiDotNet.Commands
 
             if (mResp.type == NurApi.AccessoryEventType.Barcode)
             {
-                // Barcode events take their source from the byte just before the type, and their
-                // data starts right after it.
-                mResp.source = (NurApi.AccessorySensorSource)data[offset - 1];
-                mResp.dataBuffer = new byte[dataLen - 1];
-                Array.Copy(data, offset + 1, mResp.dataBuffer, 0, mResp.dataBuffer.Length);
+                // Barcode events have the source after the type, and the barcode data after it.
+                mResp.source = (NurApi.AccessorySensorSource)data[offset + 1];
+                mResp.dataBuffer = new byte[dataLen - 2];
+                Array.Copy(data, offset + 2, mResp.dataBuffer, 0, mResp.dataBuffer.Length);
             }
             else
             {
